@@ -30,13 +30,13 @@ namespace innoEFT.Tests
             return (process.ExitCode, File.ReadAllText(Path.Combine(dir, Folder + "uniPAY_response.xml")), log);
         }
 
-        static XmlDocument Reply(string[] args)
+        static (XmlDocument Doc, string Log) Reply(string[] args)
         {
-            var (exitCode, response, _) = Run(args);
+            var (exitCode, response, log) = Run(args);
             Assert.Equal(0, exitCode);
             var doc = new XmlDocument();
             doc.LoadXml(response);
-            return doc;
+            return (doc, log);
         }
 
         [Fact]
@@ -64,11 +64,7 @@ namespace innoEFT.Tests
         [Fact]
         public void TransactionSavesTheTerminalReply()
         {
-            string[] args = Valid();
-            var (exitCode, response, log) = Run(args);
-            Assert.Equal(0, exitCode);
-            var doc = new XmlDocument();
-            doc.LoadXml(response);
+            var (doc, log) = Reply(Valid());
             Assert.Equal("950", doc.SelectSingleNode("//Amount")!.InnerText);
             Assert.Equal("123456", doc.SelectSingleNode("//POSReferenceNumber")!.InnerText);
             Assert.EndsWith(":Main():uniPAY_response.xml file created", log.TrimEnd());
@@ -80,13 +76,13 @@ namespace innoEFT.Tests
         [InlineData("3", "INV42")]
         public void TransactionTimeCarriesRef4OnlyForTypesOneAndTwo(string type, string expected)
         {
-            Assert.Equal(expected, Reply(Valid(type)).SelectSingleNode("//TransactionTime")!.InnerText);
+            Assert.Equal(expected, Reply(Valid(type)).Doc.SelectSingleNode("//TransactionTime")!.InnerText);
         }
 
         [Fact]
         public void FreeTextIsEscaped()
         {
-            Assert.Equal("A<B&C", Reply(Valid(invoice: "A<B&C")).SelectSingleNode("//TransactionTime")!.InnerText);
+            Assert.Equal("A<B&C", Reply(Valid(invoice: "A<B&C")).Doc.SelectSingleNode("//TransactionTime")!.InnerText);
         }
 
         [Fact]
