@@ -80,7 +80,7 @@ namespace innoEFT
             // Amount and reference fields are inserted without escaping, since the check above
             // already allows only digits. Free-text fields go through innoXmlText.
             String strXmlDocumentForTxn = 
-                "<purchase-request> <TransactionInput ID=" + innoXmlText(transactionMode) + "> <Card> <IsManualEntry>false</IsManualEntry> <Track1>B1111111111111111^Test Card^15101260064</Track1> <Track2>1111111111111111=1510126644</Track2> <CardNumber>1111111111111111</CardNumber> <ExpirationDate> <MM>00</MM> <YY>00</YY> </ExpirationDate> <Dbc></Dbc> </Card> <Amount> <BaseAmount>"
+                "<purchase-request> <TransactionInput ID=\"" + innoXmlText(transactionMode) + "\"> <Card> <IsManualEntry>false</IsManualEntry> <Track1>B1111111111111111^Test Card^15101260064</Track1> <Track2>1111111111111111=1510126644</Track2> <CardNumber>1111111111111111</CardNumber> <ExpirationDate> <MM>00</MM> <YY>00</YY> </ExpirationDate> <Dbc></Dbc> </Card> <Amount> <BaseAmount>"
                 + baseAmount + "</BaseAmount> <discount>" + discount + "</discount><CurrencyCode>" + innoXmlText(curency) + "</CurrencyCode><Amnt>" + amount + "</Amnt></Amount> <Emi> <BankName>HDFC BANK</BankName> <Tenure>1</Tenure> </Emi> <POS> <POSReferenceNumber>" + TimeStamp + "</POSReferenceNumber> <TransactionTime>" + innoXmlText(TimeStamp1)
                 + "</TransactionTime> <Product> <Code>SK77736</Code> <unitPrice> <Value>40000</Value> <Currency>INR</Currency> <Quantity>4</Quantity> <MeasuringUnit>Kg</MeasuringUnit> <DiscountAmount>400</DiscountAmount> <PaidAmount>38600</PaidAmount> </unitPrice> </Product> <Product> <Code>SK123456</Code> <unitPrice> <Value>80000</Value> <Currency>INR</Currency> <Quantity>4</Quantity> <MeasuringUnit>Kg</MeasuringUnit> <DiscountAmount>400</DiscountAmount> <PaidAmount>79600</PaidAmount> </unitPrice> </Product> <User> <ID>"
                 + innoXmlText(cashierID) + "</ID> <Name>" + innoXmlText(cashierName) + "</Name> </User> <TrackingNumber>818</TrackingNumber> </POS> <Kyc> <FirstName/> <LastName/> <Age/> <Sex/> <Email/> <Mobile/> <LandLine/> <Dob/> <MaritalStatus/> <State/> <City/> <PinCode/> </Kyc> </TransactionInput> </purchase-request>";
@@ -100,7 +100,7 @@ namespace innoEFT
                 return -1;
             }
             //Send request parameter to dll; later store the result response in result object for parsing         
-            String innoResponse = System.Text.Encoding.UTF8.GetString(responseParameter, 0, 15000);
+            String innoResponse = System.Text.Encoding.UTF8.GetString(responseParameter, 0, 15000).TrimEnd('\0');
 
             string responseCode = "A";      //Added 30072021
             string responseCodeSale = "A";
@@ -193,9 +193,9 @@ namespace innoEFT
         private static string innoXmlText(string data)
         {
             // '&' is replaced first so that the '&' in the entities added afterwards is not
-            // escaped a second time. For example, "A<B" becomes "A&lt;B". Quotes are left as they
-            // are.
-            return data.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+            // escaped a second time. For example, "A<B" becomes "A&lt;B". Double quotes are
+            // escaped too, since the transaction mode is an attribute value.
+            return data.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
         }
 
         private static int innoDigitCheck(string data)

@@ -1,20 +1,18 @@
 /* Stand-in for the native card-terminal library innovEFT.dll; it is not that library and drives
-   no terminal. innovEFT_GUI answers with an XML reply built from the mode, the type and the
-   request's <Amnt>, <CurrencyCode>, <POSReferenceNumber> and <TransactionTime> texts. */
+   no terminal. innovEFT_GUI answers with an XML reply, ended by a line break, built from the mode,
+   the type, the request's TransactionInput ID and its <Amnt>, <CurrencyCode>, <POSReferenceNumber>
+   and <TransactionTime> texts. */
 #include <stdio.h>
 #include <string.h>
 
 #define RESPONSE_SIZE 15000
 
-/* Copies the text between <name> and </name> in the request into out, or "" when it is missing. */
-static void element_text(const char *request, const char *name, char *out, size_t size)
+/* Copies the text between open and the next close in the request into out, or "" when it is missing. */
+static void text_between(const char *request, const char *open, const char *close, char *out, size_t size)
 {
-    char open[64], close[64];
     const char *start, *end;
     size_t length;
 
-    snprintf(open, sizeof open, "<%s>", name);
-    snprintf(close, sizeof close, "</%s>", name);
     out[0] = '\0';
     start = strstr(request, open);
     if (start == NULL)
@@ -32,15 +30,16 @@ static void element_text(const char *request, const char *name, char *out, size_
 
 int innovEFT_GUI(int TRANSACTION_MODE, int TRANSACTION_TYPE, const char *REQUEST_PARAMETERS, unsigned char *RESPONSE_PARAMETER)
 {
-    char amount[1024], currency[1024], posReference[1024], transactionTime[1024];
+    char transactionMode[1024], amount[1024], currency[1024], posReference[1024], transactionTime[1024];
 
-    element_text(REQUEST_PARAMETERS, "Amnt", amount, sizeof amount);
-    element_text(REQUEST_PARAMETERS, "CurrencyCode", currency, sizeof currency);
-    element_text(REQUEST_PARAMETERS, "POSReferenceNumber", posReference, sizeof posReference);
-    element_text(REQUEST_PARAMETERS, "TransactionTime", transactionTime, sizeof transactionTime);
+    text_between(REQUEST_PARAMETERS, "<TransactionInput ID=\"", "\"", transactionMode, sizeof transactionMode);
+    text_between(REQUEST_PARAMETERS, "<Amnt>", "</Amnt>", amount, sizeof amount);
+    text_between(REQUEST_PARAMETERS, "<CurrencyCode>", "</CurrencyCode>", currency, sizeof currency);
+    text_between(REQUEST_PARAMETERS, "<POSReferenceNumber>", "</POSReferenceNumber>", posReference, sizeof posReference);
+    text_between(REQUEST_PARAMETERS, "<TransactionTime>", "</TransactionTime>", transactionTime, sizeof transactionTime);
     snprintf((char *)RESPONSE_PARAMETER, RESPONSE_SIZE,
-             "<purchase-response><Mode>%d</Mode><Type>%d</Type><Amount>%s</Amount><CurrencyCode>%s</CurrencyCode>"
-             "<POSReferenceNumber>%s</POSReferenceNumber><TransactionTime>%s</TransactionTime></purchase-response>",
-             TRANSACTION_MODE, TRANSACTION_TYPE, amount, currency, posReference, transactionTime);
+             "<purchase-response><Mode>%d</Mode><Type>%d</Type><TransactionMode>%s</TransactionMode><Amount>%s</Amount><CurrencyCode>%s</CurrencyCode>"
+             "<POSReferenceNumber>%s</POSReferenceNumber><TransactionTime>%s</TransactionTime></purchase-response>\n",
+             TRANSACTION_MODE, TRANSACTION_TYPE, transactionMode, amount, currency, posReference, transactionTime);
     return 0;
 }

@@ -65,8 +65,10 @@ namespace innoEFT.Tests
         public void TransactionSavesTheTerminalReply()
         {
             var (doc, log) = Reply(Valid());
+            Assert.Equal("SALE", doc.SelectSingleNode("//TransactionMode")!.InnerText);
             Assert.Equal("950", doc.SelectSingleNode("//Amount")!.InnerText);
             Assert.Equal("123456", doc.SelectSingleNode("//POSReferenceNumber")!.InnerText);
+            Assert.DoesNotContain("corrupted", log);
             Assert.EndsWith(":Main():uniPAY_response.xml file created", log.TrimEnd());
         }
 
@@ -82,7 +84,11 @@ namespace innoEFT.Tests
         [Fact]
         public void FreeTextIsEscaped()
         {
-            Assert.Equal("A<B&C", Reply(Valid(invoice: "A<B&C")).Doc.SelectSingleNode("//TransactionTime")!.InnerText);
+            string[] args = Valid(invoice: "A<B&C");
+            args[2] = "SA\"LE";
+            XmlDocument doc = Reply(args).Doc;
+            Assert.Equal("A<B&C", doc.SelectSingleNode("//TransactionTime")!.InnerText);
+            Assert.Equal("SA\"LE", doc.SelectSingleNode("//TransactionMode")!.InnerText);
         }
 
         [Fact]
