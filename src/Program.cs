@@ -32,7 +32,7 @@ namespace innoEFT
             int argswitch = -1, Purchase_Option = -1;
 
             //Mandatory Fields
-            string transactionMode, baseAmount, discount, amount, curency, invoice, cashierID, cashierName, TimeStamp, REF4, TimeStamp1;
+            string transactionMode, baseAmount, discount, amount, currency, invoice, cashierID, cashierName, posReference, REF4, transactionTime;
 
             try
             {
@@ -52,25 +52,25 @@ namespace innoEFT
             baseAmount = args[3];
             discount = args[4];
             amount = args[5];
-            curency = args[6];
+            currency = args[6];
             invoice = args[7];
             cashierID = args[8];
             cashierName = args[9];
-            TimeStamp = args[10];
+            posReference = args[10];
             REF4 = args[11];
 
             // TransactionTime carries the invoice by default. For purchase options 1 and 2 it
             // carries REF4 instead.
-            TimeStamp1 = invoice;
+            transactionTime = invoice;
             if (Purchase_Option == 1 || Purchase_Option == 2)
             {
-                TimeStamp1 = REF4;
+                transactionTime = REF4;
             }
 
             // Amounts may be at most 8 characters and the POS reference at most 6, all digits
             // only. For example, "12345678" passes, while "1234.50" and "123456789" fail. Discount
             // has no length limit. An empty string passes the digit check.
-            if (!(amount.Length <= 8 && baseAmount.Length <= 8 && TimeStamp.Length <= 6 && innoDigitCheck(baseAmount) != -1 && innoDigitCheck(discount) != -1 && innoDigitCheck(amount) != -1 && innoDigitCheck(TimeStamp) != -1))
+            if (!(amount.Length <= 8 && baseAmount.Length <= 8 && posReference.Length <= 6 && innoDigitCheck(baseAmount) != -1 && innoDigitCheck(discount) != -1 && innoDigitCheck(amount) != -1 && innoDigitCheck(posReference) != -1))
             {
                 innoWritelog("inno_logfile", ":Main():Invalid Amount or Discount or Invoice Number");
                 innoCreateFile("uniPAY_response.xml", "INVALID PARAMETERS: INVALID AMOUNT/INVOICE");
@@ -81,7 +81,7 @@ namespace innoEFT
             // already allows only digits. Free-text fields go through innoXmlText.
             String strXmlDocumentForTxn = 
                 "<purchase-request> <TransactionInput ID=\"" + innoXmlText(transactionMode) + "\"> <Card> <IsManualEntry>false</IsManualEntry> <Track1>B1111111111111111^Test Card^15101260064</Track1> <Track2>1111111111111111=1510126644</Track2> <CardNumber>1111111111111111</CardNumber> <ExpirationDate> <MM>00</MM> <YY>00</YY> </ExpirationDate> <Dbc></Dbc> </Card> <Amount> <BaseAmount>"
-                + baseAmount + "</BaseAmount> <discount>" + discount + "</discount><CurrencyCode>" + innoXmlText(curency) + "</CurrencyCode><Amnt>" + amount + "</Amnt></Amount> <Emi> <BankName>HDFC BANK</BankName> <Tenure>1</Tenure> </Emi> <POS> <POSReferenceNumber>" + TimeStamp + "</POSReferenceNumber> <TransactionTime>" + innoXmlText(TimeStamp1)
+                + baseAmount + "</BaseAmount> <discount>" + discount + "</discount><CurrencyCode>" + innoXmlText(currency) + "</CurrencyCode><Amnt>" + amount + "</Amnt></Amount> <Emi> <BankName>HDFC BANK</BankName> <Tenure>1</Tenure> </Emi> <POS> <POSReferenceNumber>" + posReference + "</POSReferenceNumber> <TransactionTime>" + innoXmlText(transactionTime)
                 + "</TransactionTime> <Product> <Code>SK77736</Code> <unitPrice> <Value>40000</Value> <Currency>INR</Currency> <Quantity>4</Quantity> <MeasuringUnit>Kg</MeasuringUnit> <DiscountAmount>400</DiscountAmount> <PaidAmount>38600</PaidAmount> </unitPrice> </Product> <Product> <Code>SK123456</Code> <unitPrice> <Value>80000</Value> <Currency>INR</Currency> <Quantity>4</Quantity> <MeasuringUnit>Kg</MeasuringUnit> <DiscountAmount>400</DiscountAmount> <PaidAmount>79600</PaidAmount> </unitPrice> </Product> <User> <ID>"
                 + innoXmlText(cashierID) + "</ID> <Name>" + innoXmlText(cashierName) + "</Name> </User> <TrackingNumber>818</TrackingNumber> </POS> <Kyc> <FirstName/> <LastName/> <Age/> <Sex/> <Email/> <Mobile/> <LandLine/> <Dob/> <MaritalStatus/> <State/> <City/> <PinCode/> </Kyc> </TransactionInput> </purchase-request>";
 
