@@ -13,7 +13,6 @@ namespace innoEFT
 
         static int Main(string[] args)
         {
-            string requestParameters = null;
             // The library writes its reply into this fixed 15000-byte buffer.
             byte[] responseParameter = new byte[15000];
 
@@ -85,12 +84,10 @@ namespace innoEFT
                 + "</TransactionTime> <Product> <Code>SK77736</Code> <unitPrice> <Value>40000</Value> <Currency>INR</Currency> <Quantity>4</Quantity> <MeasuringUnit>Kg</MeasuringUnit> <DiscountAmount>400</DiscountAmount> <PaidAmount>38600</PaidAmount> </unitPrice> </Product> <Product> <Code>SK123456</Code> <unitPrice> <Value>80000</Value> <Currency>INR</Currency> <Quantity>4</Quantity> <MeasuringUnit>Kg</MeasuringUnit> <DiscountAmount>400</DiscountAmount> <PaidAmount>79600</PaidAmount> </unitPrice> </Product> <User> <ID>"
                 + innoXmlText(cashierID) + "</ID> <Name>" + innoXmlText(cashierName) + "</Name> </User> <TrackingNumber>818</TrackingNumber> </POS> <Kyc> <FirstName/> <LastName/> <Age/> <Sex/> <Email/> <Mobile/> <LandLine/> <Dob/> <MaritalStatus/> <State/> <City/> <PinCode/> </Kyc> </TransactionInput> </purchase-request>";
 
-            requestParameters = strXmlDocumentForTxn;
-
             try
             {
                 innoWritelog("inno_logfile", ":Main():The Request XML is passed to innoEFT.dll ");
-                int objResult = innovEFT_GUI(argswitch, Purchase_Option, requestParameters, responseParameter);
+                innovEFT_GUI(argswitch, Purchase_Option, strXmlDocumentForTxn, responseParameter);
             }
             catch (Exception)
             {
@@ -100,7 +97,7 @@ namespace innoEFT
                 return -1;
             }
             //Send request parameter to dll; later store the result response in result object for parsing         
-            String innoResponse = System.Text.Encoding.UTF8.GetString(responseParameter, 0, 15000).TrimEnd('\0');
+            String innoResponse = System.Text.Encoding.UTF8.GetString(responseParameter, 0, responseParameter.Length).TrimEnd('\0');
 
             string responseCode = "A";      //Added 30072021
             string responseCodeSale = "A";
@@ -163,7 +160,6 @@ namespace innoEFT
         {
             DateTime dateTime = DateTime.Now;
 
-            string rslt = string.Format("{0:MM/dd/yyyy}", dateTime);
             // There is one log file per month number, such as "inno_logfileEXE07.txt". The same
             // month in different years appends to the same file.
             fileName = "C:\\" + "Users\\Public\\" + "Syrira uniPAY NEXT\\" + fileName + "EXE" + dateTime.ToString("MM") + ".txt";
@@ -204,8 +200,7 @@ namespace innoEFT
             // char.IsDigit also accepts non-ASCII Unicode decimal digits.
             foreach (char chars in data)
             {
-                bool isDigit = char.IsDigit(chars);
-                if (!isDigit)
+                if (!char.IsDigit(chars))
                     return -1;
             }
             return 0;
