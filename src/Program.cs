@@ -97,7 +97,7 @@ namespace innoEFT
                 return -1;
             }
             //Send request parameter to dll; later store the result response in result object for parsing         
-            String innoResponse = System.Text.Encoding.UTF8.GetString(responseParameter, 0, responseParameter.Length).TrimEnd('\0');
+            String innoResponse = System.Text.Encoding.UTF8.GetString(responseParameter).TrimEnd('\0');
 
             string responseCode = "A";      //Added 30072021
             string responseCodeSale = "A";
